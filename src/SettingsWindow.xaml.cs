@@ -18,8 +18,10 @@ namespace ProductivityTimer
         public SettingsWindow()
         {
             InitializeComponent();
+            current = this;
             RefreshView(AppContext.IsPomodoro);
             activate_border.BorderBrush = new SolidColorBrush(Colors.Transparent);
+            CompositionTarget.Rendering += UpdateScreen;
         }
 
         /// <summary>
@@ -452,6 +454,7 @@ namespace ProductivityTimer
         {
             // Clears the static handle so later code sees that no settings menu is open.
             SettingsWindow.current = null;
+            CompositionTarget.Rendering -= UpdateScreen;
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
