@@ -48,9 +48,10 @@ namespace ProductivityTimer
 
             AppContext.LoadFromFile();
             RegistryKey reg = Registry.CurrentUser.OpenSubKey("SOFTWARE\\LansaNia");
-            string key = reg == null ? null : reg.GetValue("app_key") as string;
+            string key = null;
             if (reg != null)
             {
+                key = reg.GetValue("app_key") as string;
                 reg.Close();
             }
             AppContext.IsPro = key != null && AppContext.ValidKey(key);
