@@ -101,6 +101,9 @@ namespace ProductivityTimer
             // may still be in progress.
             AppContext.conf.SaveToFileAsync("");
 
+            // Set before closing, so the Deactivated raised by the close does not cancel the
+            // values just saved.
+            AppContext.ignore_deactivate = true;
             AppContext.CloseChild(this);
             MainWindow.current.AdjustPomodoro();
             MainWindow.current.ResizeWindow(MainWindow.current.ActualWidth, MainWindow.current.ActualHeight);
@@ -307,11 +310,14 @@ namespace ProductivityTimer
         }
 
         /// <summary>
-        /// Only the three live-previewed conf values are restored, and the main window is refreshed
-        /// only when one of them actually differed.
+        /// The opacity preview is undone, then the three live-previewed conf values are restored,
+        /// and the main window is refreshed only when one of them actually differed.
         /// </summary>
         private void Cancelled()
         {
+            // Undoes the opacity preview by reapplying the saved option with the same
+            // 0.25-per-step formula.
+            MainWindow.current.Opacity = 1d - (AppContext.conf.opacity_option * 0.25d);
             /// uncomfirmed changes
             bool changed = false;
             if (init_timer_style != AppContext.conf.timer_style)
@@ -349,9 +355,6 @@ namespace ProductivityTimer
 
         private void btn_close_Click(object sender, RoutedEventArgs e)
         {
-            // Undoes the opacity preview by reapplying the saved option with the same
-            // 0.25-per-step formula.
-            MainWindow.current.Opacity = 1d - (AppContext.conf.opacity_option * 0.25d);
             Cancelled();
             AppContext.ignore_deactivate = true;
             AppContext.CloseChild(this);
@@ -363,8 +366,8 @@ namespace ProductivityTimer
         }
 
         /// <summary>
-        /// Clicking outside closes this dialog. If the pointer is over the settings window, focus
-        /// goes back to it; otherwise the settings window is closed as well.
+        /// Clicking outside cancels and closes this dialog. If the pointer is over the settings
+        /// window, focus goes back to it; otherwise the settings window is closed as well.
         /// </summary>
         private void Window_Deactivated(object sender, EventArgs e)
         {
@@ -373,6 +376,7 @@ namespace ProductivityTimer
                 AppContext.ignore_deactivate = false;
                 return;
             }
+            Cancelled();
             AppContext.CloseChild(this);
             if(SettingsWindow.current != null)
             {

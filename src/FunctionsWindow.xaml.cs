@@ -90,6 +90,8 @@ namespace ProductivityTimer
                     item.EnabledX = true;
                 }
             }
+            // Setting Checked raises no ValueChanged, so count mode 2 locks the restart options here.
+            RefreshScreen();
         }
 
         /// <summary>

@@ -147,12 +147,12 @@ namespace ProductivityTimer
             }
         }
         /// <summary>
-        /// Cancel path: the form values are discarded. If the stored main settings have no alert
-        /// point, the master sound is switched off.
+        /// Cancel path: the form values are discarded. If the stored settings that this dialog
+        /// edits have no alert point, the master sound is switched off.
         /// </summary>
         private void CheckClose() 
         {
-            if (!AppContext.conf.not_settings_main.on_last_5 && !AppContext.conf.not_settings_main.on_30_seconds && !AppContext.conf.not_settings_main.on_1_minute && !AppContext.conf.not_settings_main.on_5_minute && !AppContext.conf.not_settings_main.custom_0 && !AppContext.conf.not_settings_main.custom_1 && !AppContext.conf.not_settings_main.custom_2 && !AppContext.conf.not_settings_main.extra)
+            if (!this.sample.on_last_5 && !this.sample.on_30_seconds && !this.sample.on_1_minute && !this.sample.on_5_minute && !this.sample.custom_0 && !this.sample.custom_1 && !this.sample.custom_2 && !this.sample.extra)
             {
                 AppContext.conf.notification_sound = false;
                 SoundWindowPro.current.option_notifications.Checked = false;

@@ -68,6 +68,11 @@ namespace ProductivityTimer
             ts_last = ts_n;
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            System.Windows.Media.CompositionTarget.Rendering -= dispatcherTimer_Tick;
+        }
+
         private void ShowMainWindow()
         {
             var main_wnd = MainWindow.current;

@@ -185,10 +185,10 @@ namespace ProductivityTimer
             digit_5.Digit = second % 10;
         }
         
-        //显示上次使用的时间
+        // Shows the time being entered again, e.g. when the upgrade hint closes; Loaded reads
+        // the stored one.
         private void window_Activated(object sender, EventArgs e)
         {
-            time_to_set = AppContext.conf.time_set;
             PreviewTime();
         }
 

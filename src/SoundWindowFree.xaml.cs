@@ -39,6 +39,7 @@ namespace ProductivityTimer
             if (visit_upgrade_link)
                 AppContext.OpenLink(url_link);
 
+            AppContext.ignore_deactivate = true;
             AppContext.CloseChild(this);
         }
 
