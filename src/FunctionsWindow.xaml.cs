@@ -66,24 +66,24 @@ namespace ProductivityTimer
             show_extended_time = AppContext.conf.show_extended_time;
             count_type = AppContext.conf.count_type;
 
-            option_0.Checked = false;
-            option_1.Checked = false;
-            option_2.Checked = false;
-            List<PickOption> options = new List<PickOption>() { option_0, option_1, option_2 };
+            option_count_down.Checked = false;
+            option_count_up.Checked = false;
+            option_stopwatch.Checked = false;
+            List<PickOption> options = new List<PickOption>() { option_count_down, option_count_up, option_stopwatch };
             // An out-of-range stored count_type leaves all three mode options unchecked instead of
             // throwing.
             if(count_type > -1 && count_type < 3)
             {
                 options[count_type].Checked = true;
             }
-            option_3.Checked = auto_restart;
-            option_4.Checked = show_extended_time;
+            option_auto_restart.Checked = auto_restart;
+            option_extended_time.Checked = show_extended_time;
 
-            // option_0 is never locked here; only modes 1 and 2 and the two restart options are
-            // unlocked for pro users.
+            // option_count_down is never locked here; only modes 1 and 2 and the two restart options
+            // are unlocked for pro users.
             if (AppContext.IsPro)
             {
-                List<PickOption> pick_options = new List<PickOption> { option_1, option_2, option_3, option_4 };
+                List<PickOption> pick_options = new List<PickOption> { option_count_up, option_stopwatch, option_auto_restart, option_extended_time };
                 foreach (var item in pick_options)
                 {
                     item.IsPro = false;
@@ -104,44 +104,44 @@ namespace ProductivityTimer
             {
                 if(count_type == 2)
                 {
-                    option_3.EnabledX = false;
-                    option_4.EnabledX = false;
+                    option_auto_restart.EnabledX = false;
+                    option_extended_time.EnabledX = false;
                 } else
                 {
-                    option_3.EnabledX = true;
-                    option_4.EnabledX = true;
+                    option_auto_restart.EnabledX = true;
+                    option_extended_time.EnabledX = true;
                 }
             }
         }
 
-        private void option_0_ValueChanged(object sender, EventArgs e)
+        private void option_count_down_ValueChanged(object sender, EventArgs e)
         {
-            if (option_0.Checked)
+            if (option_count_down.Checked)
             {
-                option_1.Checked = false;
-                option_2.Checked = false;
+                option_count_up.Checked = false;
+                option_stopwatch.Checked = false;
             }
             count_type = 0;
             RefreshScreen();
         }
 
-        private void option_1_ValueChanged(object sender, EventArgs e)
+        private void option_count_up_ValueChanged(object sender, EventArgs e)
         {
-            if (option_1.Checked)
+            if (option_count_up.Checked)
             {
-                option_0.Checked = false;
-                option_2.Checked = false;
+                option_count_down.Checked = false;
+                option_stopwatch.Checked = false;
             }
             count_type = 1;
             RefreshScreen();
         }
 
-        private void option_2_ValueChanged(object sender, EventArgs e)
+        private void option_stopwatch_ValueChanged(object sender, EventArgs e)
         {
-            if (option_2.Checked)
+            if (option_stopwatch.Checked)
             {
-                option_1.Checked = false;
-                option_0.Checked = false;
+                option_count_up.Checked = false;
+                option_count_down.Checked = false;
             }
             count_type = 2;
             RefreshScreen();
@@ -151,25 +151,26 @@ namespace ProductivityTimer
         /// Auto restart and extended time exclude each other, so checking one clears the other in
         /// both the control and the field.
         /// </summary>
-        private void option_3_ValueChanged(object sender, EventArgs e)
+        private void option_auto_restart_ValueChanged(object sender, EventArgs e)
         {
-            auto_restart = option_3.Checked;
+            auto_restart = option_auto_restart.Checked;
             if(auto_restart)
             {
-                option_4.Checked = false;
+                option_extended_time.Checked = false;
                 show_extended_time = false;
             }
         }
 
         /// <summary>
-        /// Any change here clears auto_restart, even when option_4 is being unchecked.
+        /// Any change here clears auto_restart, even when option_extended_time is being
+        /// unchecked.
         /// </summary>
-        private void option_4_ValueChanged(object sender, EventArgs e)
+        private void option_extended_time_ValueChanged(object sender, EventArgs e)
         {
-            show_extended_time = option_4.Checked;
+            show_extended_time = option_extended_time.Checked;
             if (auto_restart)
             {
-                option_3.Checked = false;
+                option_auto_restart.Checked = false;
                 auto_restart = false;
             }
         }

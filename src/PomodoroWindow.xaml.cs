@@ -308,7 +308,7 @@ namespace ProductivityTimer
         /// never end up disabled. For example, enabling task_3 with only task_0 on turns task_1 and
         /// task_2 on as well.
         /// </summary>
-        private void task_48_EnableChanged(object sender, EventArgs e)
+        private void task_EnableChanged(object sender, EventArgs e)
         {
             var task = (TaskPomodoro)sender;
             // Without PRO, any enable change on task_4 to task_7 shows the upgrade prompt and
