@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.Effects;
+using Classes.Config;
 
 namespace ProductivityTimer
 {
@@ -107,9 +108,9 @@ namespace ProductivityTimer
             AppContext.CloseChild(this);
             MainWindow.current.AdjustPomodoro();
             MainWindow.current.ResizeWindow(MainWindow.current.ActualWidth, MainWindow.current.ActualHeight);
-            // A running timer (timer_state not 0) redraws its current second with the new look.
+            // A running timer (timer_state not Ready) redraws its current second with the new look.
             // Otherwise the stopped timer is handled through TimerStop.
-            if(MainWindow.current.timer_state != 0)
+            if(MainWindow.current.timer_state != (int)TimerState.Ready)
             {
                 MainWindow.current.timerDisplay.SecondChanged(true);
             } else
@@ -219,7 +220,7 @@ namespace ProductivityTimer
 
             // Double digits can be chosen only in count mode 0. FunctionsWindow forces
             // double_digits on for the other modes.
-            option_double_digits.EnabledX = (AppContext.conf.count_type == 0);
+            option_double_digits.EnabledX = (AppContext.conf.count_type == AppConfiguration.count_type_count_down);
             option_double_digits.IsEnabled = option_double_digits.EnabledX;
         }
 
@@ -402,7 +403,7 @@ namespace ProductivityTimer
         private void option_double_digits_ValueChanged(object sender, EventArgs e)
         {
             AppContext.conf.double_digits = option_double_digits.Checked;
-            if(MainWindow.current.timer_state != 0)
+            if(MainWindow.current.timer_state != (int)TimerState.Ready)
             {
                 MainWindow.current.timerDisplay.SecondChanged(true);
             } else

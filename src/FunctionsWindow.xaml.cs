@@ -46,7 +46,7 @@ namespace ProductivityTimer
             AppContext.conf.count_type = count_type;
             // Count modes other than 0 force double digits on; DesignWindow disables that option
             // for these modes.
-            if(AppContext.conf.count_type != 0) AppContext.conf.double_digits = true;
+            if(AppContext.conf.count_type != AppConfiguration.count_type_count_down) AppContext.conf.double_digits = true;
             AppContext.conf.SaveToFileAsync("");
             // The timer is stopped after saving, so it does not keep running under the previous
             // count mode.
@@ -102,7 +102,7 @@ namespace ProductivityTimer
         {
             if(AppContext.IsPro)
             {
-                if(count_type == 2)
+                if(count_type == AppConfiguration.count_type_count_stopwatch)
                 {
                     option_auto_restart.EnabledX = false;
                     option_extended_time.EnabledX = false;
@@ -121,7 +121,7 @@ namespace ProductivityTimer
                 option_count_up.Checked = false;
                 option_stopwatch.Checked = false;
             }
-            count_type = 0;
+            count_type = AppConfiguration.count_type_count_down;
             RefreshScreen();
         }
 
@@ -132,7 +132,7 @@ namespace ProductivityTimer
                 option_count_down.Checked = false;
                 option_stopwatch.Checked = false;
             }
-            count_type = 1;
+            count_type = AppConfiguration.count_type_count_up;
             RefreshScreen();
         }
 
@@ -143,7 +143,7 @@ namespace ProductivityTimer
                 option_count_up.Checked = false;
                 option_count_down.Checked = false;
             }
-            count_type = 2;
+            count_type = AppConfiguration.count_type_count_stopwatch;
             RefreshScreen();
         }
 

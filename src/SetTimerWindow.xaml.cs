@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Classes.Config;
 
 namespace ProductivityTimer
 {
@@ -36,9 +37,9 @@ namespace ProductivityTimer
             MainWindow.current.AdjustPomodoro();
             AppContext.conf.SaveToFileAsync("");
             // The timer is stopped first. time_using then takes the new length only when
-            // timer_state reads 0 afterwards.
+            // timer_state reads Ready afterwards.
             MainWindow.current.TimerStop();
-            if (MainWindow.current.timer_state == 0)
+            if (MainWindow.current.timer_state == (int)TimerState.Ready)
                 AppContext.conf.time_using = AppContext.conf.time_set;
             
             AppContext.CloseChild(this);

@@ -1,8 +1,8 @@
 namespace Classes.Config
 {
     /// <summary>
-    /// States of the main timer, kept as an int in MainWindow.timer_state. Ready is 0, so callers
-    /// that test timer_state == 0 read it as "stopped".
+    /// States of the main timer, kept as an int in MainWindow.timer_state. Ready, 0, is the
+    /// stopped timer.
     /// </summary>
     public enum TimerState
     {

@@ -102,13 +102,13 @@ namespace ProductivityTimer.CustomControls
                 // Update Button Elements
                 switch (AppContext.conf.count_type)
                 {
-                    case 0:
+                    case AppConfiguration.count_type_count_down:
                         UpdateTimerCountDown();
                         break;
-                    case 1:
+                    case AppConfiguration.count_type_count_up:
                         UpdateTimerCountUp();
                         break;
-                    case 2:
+                    case AppConfiguration.count_type_count_stopwatch:
                         UpdateTimerStopWatch();
                         break;
                     default:
@@ -118,8 +118,8 @@ namespace ProductivityTimer.CustomControls
         }
         void ShowSeconds(double time_to_display)
         {
-            bool stopWatch = AppContext.conf.count_type == 0;
-            if (stopWatch)
+            bool countDown = AppContext.conf.count_type == AppConfiguration.count_type_count_down;
+            if (countDown)
             {
                 // Only count_type 0 (count-down) rounds up, so 59.2 s left still shows 60 and the
                 // display reaches 0 only when time is really out. The other modes floor instead.
@@ -140,20 +140,20 @@ namespace ProductivityTimer.CustomControls
 
             if (!AppContext.IsPomodoro)
             {
-                if ((AppContext.conf.count_type == 0 && seconds_to_display < 0) || (AppContext.conf.count_type == 1 && seconds_to_display >= AppContext.conf.time_using))
+                if ((AppContext.conf.count_type == AppConfiguration.count_type_count_down && seconds_to_display < 0) || (AppContext.conf.count_type == AppConfiguration.count_type_count_up && seconds_to_display >= AppContext.conf.time_using))
                 {
                     if (AppContext.conf.show_extended_time)
                     {
                         // Extended time shows the overrun as a positive count. Count-up with
                         // time_using 1500 at 1510 s shows 10; count-down at -7 shows 7.
-                        seconds_to_display = (AppContext.conf.count_type == 1) ? (seconds_to_display - AppContext.conf.time_using) : Math.Abs(seconds_to_display);
+                        seconds_to_display = (AppContext.conf.count_type == AppConfiguration.count_type_count_up) ? (seconds_to_display - AppContext.conf.time_using) : Math.Abs(seconds_to_display);
                         second_to_display_last = seconds_to_display;
                     }
                     else
                     {
                         // Without extended time the display freezes at the limit: time_using for
                         // count-up, 0 for count-down.
-                        seconds_to_display = (AppContext.conf.count_type == 1) ? AppContext.conf.time_using : 0;
+                        seconds_to_display = (AppContext.conf.count_type == AppConfiguration.count_type_count_up) ? AppContext.conf.time_using : 0;
                     }
                 }
             }
@@ -189,7 +189,7 @@ namespace ProductivityTimer.CustomControls
                 // re-rounded here to match the rounding of the seconds.
                 if (minutes > 0)
                 {
-                    if (stopWatch)
+                    if (countDown)
                     {
                         // In count-down, 59.3 s left rounds up to 60. This shows "60" seconds
                         // rather than jumping early to "1" minute.
@@ -212,7 +212,7 @@ namespace ProductivityTimer.CustomControls
                 }
                 if (hours > 0)
                 {
-                    if (stopWatch)
+                    if (countDown)
                     {
                         // Same rule one unit up: just under an hour left shows 60 minutes rather
                         // than 1 hour.
@@ -432,7 +432,7 @@ namespace ProductivityTimer.CustomControls
             {
                 UpdateTaskName();
             }
-            if (AppContext.conf.count_type != 2)
+            if (AppContext.conf.count_type != AppConfiguration.count_type_count_stopwatch)
             {
                 HandleChangeColor(timeleft_seconds, reset);
             }
@@ -440,7 +440,7 @@ namespace ProductivityTimer.CustomControls
             // Pomodoro is left out here because its step change is driven from UpdateTimerPomodoro
             // instead.
             if(!AppContext.IsPomodoro && timeleft <= 0) // The timeout screen makes this unnecessary for pomodoro -> breaks pomodoro
-            if(AppContext.conf.count_type == 0 || AppContext.conf.count_type == 1)
+            if(AppContext.conf.count_type == AppConfiguration.count_type_count_down || AppContext.conf.count_type == AppConfiguration.count_type_count_up)
                 {
                     ShowTimeout();
                 }
@@ -538,7 +538,7 @@ namespace ProductivityTimer.CustomControls
 
             // Because of the leading !IsPomodoro test, reminder sounds only play outside pomodoro,
             // and never in stopwatch mode.
-            if (!AppContext.IsPomodoro && ((!AppContext.IsPomodoro && AppContext.conf.notification_sound && AppContext.conf.count_type != 2) || (AppContext.IsPomodoro && AppContext.conf.pm_notification_sound)))
+            if (!AppContext.IsPomodoro && ((!AppContext.IsPomodoro && AppContext.conf.notification_sound && AppContext.conf.count_type != AppConfiguration.count_type_count_stopwatch) || (AppContext.IsPomodoro && AppContext.conf.pm_notification_sound)))
             {
                 NotificationSettings not_settings = AppContext.IsPomodoro ? AppContext.conf.not_settings_pomodoro : AppContext.conf.not_settings_main;
 
@@ -581,7 +581,7 @@ namespace ProductivityTimer.CustomControls
             {
                 SetDigitColor(Colors.White);
             }
-            if (AppContext.conf.count_type != 2)
+            if (AppContext.conf.count_type != AppConfiguration.count_type_count_stopwatch)
             {
                 if ((AppContext.conf.change_circle_color || AppContext.conf.change_number_color))
                 {
@@ -634,8 +634,8 @@ namespace ProductivityTimer.CustomControls
             // time_left is positive before the target and negative after it.
             double time_left = time_target - time;
 
-            // 1 sec limit may lead to false test (e.g. timeout screen seen - not visible correctly in Wpf). Additional condition here -> AppContext.conf.count_type != 2
-            if (AppContext.conf.count_type != 2 && (time_left <= 1d && time_left >= -1d))
+            // 1 sec limit may lead to false test (e.g. timeout screen seen - not visible correctly in Wpf). Additional condition here -> AppContext.conf.count_type != AppConfiguration.count_type_count_stopwatch
+            if (AppContext.conf.count_type != AppConfiguration.count_type_count_stopwatch && (time_left <= 1d && time_left >= -1d))
             {
                 // After timeout the overlay fades in at 1.7 per second: 0.3 s past gives 0.51, and
                 // it is fully shown after about 0.59 s. Before timeout it stays at 0.
