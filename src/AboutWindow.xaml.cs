@@ -32,7 +32,7 @@ namespace ProductivityTimer
                 if (e.ChangedButton == MouseButton.Left)
                     this.DragMove();
             }
-            catch (Exception xcp) { }
+            catch (Exception) { }
         }
 
         private void link_contact_TouchDown(object sender, TouchEventArgs e)

@@ -78,7 +78,7 @@ namespace ProductivityTimer
 
         public int TasksCount()
         {
-            int n = 8;
+            int n;
             for(n=8;n>0;n--)
             {
                 if(AppContext.conf.tasks[n - 1].enabled)
@@ -303,7 +303,7 @@ namespace ProductivityTimer
                     child.Close();
                     parent.IsEnabled = true;
                 }
-                catch(Exception ee)
+                catch(Exception)
                 {
                 }
             }

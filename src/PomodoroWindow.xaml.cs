@@ -360,7 +360,6 @@ namespace ProductivityTimer
             {
                 this.ignore_deactivate = true;
                 AppContext.ShowGoProWindow("You need PRO version for 25+ minutes.", "Please upgrade to unlock.", AppContext.UpgradeLink, "Upgrade");
-                var task = (TaskPomodoro)sender;
             }
         }
 

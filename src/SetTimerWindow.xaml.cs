@@ -233,8 +233,6 @@ namespace ProductivityTimer
 
         private void tb_KeyUp(object sender, KeyEventArgs e)
         {
-            TextBox tb = sender as TextBox;
-
             // 读取时间
             ReadTime();
         }

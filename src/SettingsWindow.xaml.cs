@@ -72,17 +72,16 @@ namespace ProductivityTimer
 
         private void ButtonMouseEnter(object sender, MouseEventArgs e)
         {
-            StackPanel sp = (StackPanel)sender;
+            StackPanel s_button = (StackPanel)sender;
             // While interval mode is on, these four rows are dimmed to 0.36 and lead only to the
             // warning dialog, so they get no hover highlight.
             if(AppContext.IsPomodoro)
             {
-                if (sp == settings_set_time || sp == settings_sound || sp == settings_display || sp == settings_functions)
+                if (s_button == settings_set_time || s_button == settings_sound || s_button == settings_display || s_button == settings_functions)
                 {
                     return;
                 }
             }
-            StackPanel s_button = (StackPanel)sender;
             s_button.Background = new SolidColorBrush(Color.FromArgb(0xFF, 0x41, 0x41, 0x41));
             // Every menu row must keep its icon canvas as child 0 and its label TextBlock as child
             // 1; the cast below fails otherwise.
@@ -148,12 +147,12 @@ namespace ProductivityTimer
             separator_pomodoro.Visibility = System.Windows.Visibility.Visible;
             // RefreshView reads AppContext.IsPro and AppContext.IsPomodoro directly, whatever
             // argument is passed.
-            sounds_pro_icon.Visibility = (AppContext.IsPro==true?System.Windows.Visibility.Collapsed:System.Windows.Visibility.Visible);
-            settings_unlock.Visibility = (AppContext.IsPro == true ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
+            sounds_pro_icon.Visibility = (AppContext.IsPro?System.Windows.Visibility.Collapsed:System.Windows.Visibility.Visible);
+            settings_unlock.Visibility = (AppContext.IsPro ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
             // The 34-pixel difference is the height of the Unlock Pro row, which is collapsed for
             // Pro users.
             this.Height = (AppContext.IsPro ? 334 : 368);
-            double op = (AppContext.IsPomodoro == true ? 0.36 : 1.00);
+            double op = (AppContext.IsPomodoro ? 0.36 : 1.00);
             settings_functions.Opacity = op;
             settings_set_time.Opacity = op;
             settings_display.Opacity = op;

@@ -66,8 +66,8 @@ namespace ProductivityTimer
             // timeout_sound_index indexes them directly and the loop below touches only them.
             List<PickOption> options = new List<PickOption>() { option_timeout_sound_0, option_timeout_sound_1, option_timeout_sound_2, option_timeout_sound_3, option_timeout_sound_4, option_timeout_sound, option_ticking_sound, option_notifications };
 
-            foreach (PickOption version in options)
-                version.Checked = false;
+            foreach (PickOption option in options)
+                option.Checked = false;
 
             option_timeout_sound.Checked = timeout_sound;
 
@@ -99,11 +99,11 @@ namespace ProductivityTimer
         /// </summary>
         private void sound_ValueChanged(object sender, EventArgs e)
         {
-            var pavt = (PickOption)sender;
+            var sender_option = (PickOption)sender;
             List<PickOption> options = new List<PickOption>() { option_timeout_sound_0, option_timeout_sound_1, option_timeout_sound_2, option_timeout_sound_3, option_timeout_sound_4 };
             for (int i = 0; i < options.Count; i++)
             {
-                if (options[i] == pavt)
+                if (options[i] == sender_option)
                 {
                     timeout_sound_index = i;
                     continue;

@@ -112,7 +112,7 @@ namespace ProductivityTimer
 
                         time = min * 60 + sec;
                     }
-                    catch(Exception e)
+                    catch(Exception)
                     {
                         //invalid
                     }
@@ -182,7 +182,7 @@ namespace ProductivityTimer
                 minutes = int.Parse(tb.Text.Substring(0, 2));
                 seconds = int.Parse(tb.Text.Substring(3));
             }
-            catch(Exception e2)
+            catch(Exception)
             {
 
             }

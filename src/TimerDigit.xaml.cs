@@ -106,24 +106,24 @@ namespace ProductivityTimer
         /// </summary>
         private void digit_KeyDown(object sender, KeyEventArgs e)
         {
-            var v = (TextBox)sender;
-            if (v.SelectedText == "" || v.SelectionStart == 1)
+            var tb = (TextBox)sender;
+            if (tb.SelectedText == "" || tb.SelectionStart == 1)
             {
-                v.SelectionStart = 0;
-                v.SelectionLength = 1;
+                tb.SelectionStart = 0;
+                tb.SelectionLength = 1;
             }
         }
 
         private void digit_KeyUp(object sender, KeyEventArgs e)
         {
-            var v = (TextBox)sender;
+            var tb = (TextBox)sender;
 
             try {
                 // Writes the field directly, skipping the clamp and PropertyChanged. Text that
                 // does not parse, such as an empty box, keeps the previous value.
-                _digit = int.Parse(v.Text);
+                _digit = int.Parse(tb.Text);
             }
-            catch(Exception e2)
+            catch(Exception)
             {
                 //invalid
             }

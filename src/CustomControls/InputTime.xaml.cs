@@ -20,9 +20,9 @@ namespace ProductivityTimer.CustomControls
             int m = 0;
             int s = 0;
             // Empty or non-numeric fields count as zero, so a half-typed entry never throws.
-            try { h = int.Parse(hours.Text); } catch (Exception _) { };
-            try { m = int.Parse(minutes.Text); } catch (Exception _) { };
-            try { s = int.Parse(seconds.Text); } catch (Exception _) { };
+            try { h = int.Parse(hours.Text); } catch (Exception) { };
+            try { m = int.Parse(minutes.Text); } catch (Exception) { };
+            try { s = int.Parse(seconds.Text); } catch (Exception) { };
             // For example, 01:02:05 gives 3600 + 120 + 5 = 3725.
             int time = h * 3600 + m * 60 + s;
             return time;
@@ -67,7 +67,7 @@ namespace ProductivityTimer.CustomControls
                     tb.Text = v.ToString("D2");
 
             }
-            catch (Exception _)
+            catch (Exception)
             {
                 tb.Text = "00";
             }

@@ -295,16 +295,16 @@ namespace ProductivityTimer.CustomControls
             digit_h.Visibility = ((hours > 0) && doubledigits) ? Visibility.Visible : Visibility.Collapsed;
             digit_h_single.Visibility = ((hours > 0) && !doubledigits) ? Visibility.Visible : Visibility.Collapsed;
 
-            Thickness tmUF = textGrid.Margin;
+            Thickness margin = textGrid.Margin;
             double hourPlus = (digit_h.Visibility != Visibility.Visible || doubledigits) ? 0 : digit_h.Width;
-            tmUF.Right = hourPlus;
-            textGrid.Margin = tmUF;
+            margin.Right = hourPlus;
+            textGrid.Margin = margin;
 
             if (digit_h.Visibility == Visibility.Visible)
             {
-                tmUF = digit_h.Margin;
-                tmUF.Right = hourPlus;
-                digit_h.Margin = tmUF;
+                margin = digit_h.Margin;
+                margin.Right = hourPlus;
+                digit_h.Margin = margin;
             }
 
             if (doubledigits)
@@ -749,7 +749,6 @@ namespace ProductivityTimer.CustomControls
         private void HandleTimeoutPomodoro(ref int seconds_to_display, float timeleft)
         {
             int index = AppContext.pomodoro_task;
-            PmTask task = AppContext.conf.tasks[index];
 
             bool last_task = false;
 
@@ -1090,7 +1089,7 @@ namespace ProductivityTimer.CustomControls
                             max = 3600;
                         }
 
-                        UpdateCircle((float)(_time % max), (float)max, true);
+                        UpdateCircle((float)(_time % max), max, true);
                     }
                     ShowSeconds(_time);
 
